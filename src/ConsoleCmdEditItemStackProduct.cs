@@ -13,7 +13,7 @@ namespace SDTMPaydayLib
 
         public override string GetHelp()
         {
-            return "Usage: \npdl_itemproduct <product_name> <item_name> remove - Removes an Existing Itemstack product\n" +
+            return "Usage: \npdl_itemproduct <product_name> remove - Removes an Existing Itemstack product\n" +
                    "pdl_itemproduct <product_name> <item_name> <qty> <max_bundles> - Creates or Updates an ItemStack product\n";
         }
 

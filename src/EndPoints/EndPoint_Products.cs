@@ -27,7 +27,7 @@ namespace SDTMPaydayLib.EndPoints
                         string param = key.Substring(8, key.Length - 8);
                     
                         int price = API.Instance.GetProductPrice(param);
-                        Int32.TryParse(request.Form[key], out price);
+                        if (Int32.TryParse(request.Form[key], out int newPrice)) price = newPrice;
                         API.Instance.SetProductPrice(param, price);
                     }
                 }
