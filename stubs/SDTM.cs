@@ -271,7 +271,7 @@ namespace SDTM
         {
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                FileUtils.ensureDirectoryExists(Path.GetDirectoryName(file));
                 new XElement("data", entries.Select(e => new XElement("entry", new XAttribute("key", e.Key), new XAttribute("value", e.Value[0]), new XAttribute("param1", e.Value[1]), new XAttribute("param2", e.Value[2])))).Save(file);
                 return true;
             }
