@@ -29,7 +29,8 @@ namespace SDTMPaydayLib
         private static System.Timers.Timer paydayTimer;
         /// <summary>
         /// Wallets are keyed by playerId. Each value pairs the player's last known name with the
-        /// balance. The field is static, so every API object in the process shares it.
+        /// balance. The field is static, so every API object in the process shares it. The pay
+        /// timer runs on a thread-pool thread, so each use of the wallets holds the lock on it.
         /// </summary>
         private static Dictionary<string, KeyValuePair<string, int>> playerWallets = new Dictionary<string, KeyValuePair<string, int>>();
 
@@ -166,7 +167,7 @@ namespace SDTMPaydayLib
                 string maxBuy = _itemStackProducts.GetParam2(key);
 
                 int _maxBuy = 1;
-                int.TryParse(maxBuy, out _maxBuy);
+                if (!int.TryParse(maxBuy, out _maxBuy)) _maxBuy = 1;
 
                 int _amount = 1;
                 int.TryParse(amount, out _amount);
@@ -191,7 +192,7 @@ namespace SDTMPaydayLib
             string amount = Instance._itemStackProducts.GetParam1(productName);
 
             int _amount = 1;
-            int.TryParse(amount, out _amount);
+            if (!int.TryParse(amount, out _amount)) _amount = 1;
 
             ClientInfo targetInfo = _cInfo;
             if (targetInfo == null)
@@ -238,16 +239,19 @@ namespace SDTMPaydayLib
         /// </summary>
         public bool Add(ClientInfo player, int amount, bool doSave=true)
         {
-            ensureWalletExists(player);
+            lock (playerWallets)
+            {
+                ensureWalletExists(player);
 
-            int current = this.Balance(player);
+                int current = this.Balance(player);
 
-            current += amount;
+                current += amount;
 
-            // KeyValuePair is immutable, so the entry is replaced rather than edited. This also
-            // refreshes the stored player name.
-            KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(player.playerName, current);
-            playerWallets[player.playerId] = wallet;
+                // KeyValuePair is immutable, so the entry is replaced rather than edited. This also
+                // refreshes the stored player name.
+                KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(player.playerName, current);
+                playerWallets[player.playerId] = wallet;
+            }
 
             if (doSave)
             {
@@ -263,19 +267,22 @@ namespace SDTMPaydayLib
         /// </summary>
         public bool Subtract(ClientInfo player, int amount, bool doSave=true)
         {
-            ensureWalletExists(player);
-
-            int current = this.Balance(player);
-
-            if (current < amount)
+            lock (playerWallets)
             {
-                return false;
+                ensureWalletExists(player);
+
+                int current = this.Balance(player);
+
+                if (current < amount)
+                {
+                    return false;
+                }
+
+                current -= amount;
+
+                KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(player.playerName, current);
+                playerWallets[player.playerId] = wallet;
             }
-
-            current -= amount;
-
-            KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(player.playerName, current);
-            playerWallets[player.playerId] = wallet;
 
             if (doSave)
             {
@@ -323,10 +330,13 @@ namespace SDTMPaydayLib
         /// </summary>
         public int Balance(ClientInfo player)
         {
-            ensureWalletExists(player);
+            lock (playerWallets)
+            {
+                ensureWalletExists(player);
 
-            KeyValuePair<string, int> wallet = playerWallets[player.playerId];
-            return wallet.Value;
+                KeyValuePair<string, int> wallet = playerWallets[player.playerId];
+                return wallet.Value;
+            }
         }
        
         /// <summary>
@@ -510,13 +520,16 @@ namespace SDTMPaydayLib
         private void SavePlayerWallets()
         {
             ModDataXML _saveData = new ModDataXML("payday/wallets");
-            foreach (string _key in playerWallets.Keys)
+            lock (playerWallets)
             {
-                KeyValuePair<string, int> _w = playerWallets[_key];
-                _saveData.SetValue("wlt_" + _key, _w.Value.ToString());
-                _saveData.SetParam1("wlt_" + _key, _w.Key);
+                foreach (string _key in playerWallets.Keys)
+                {
+                    KeyValuePair<string, int> _w = playerWallets[_key];
+                    _saveData.SetValue("wlt_" + _key, _w.Value.ToString());
+                    _saveData.SetParam1("wlt_" + _key, _w.Key);
+                }
+                _saveData.Save();
             }
-            _saveData.Save();
 
         }
 
@@ -555,10 +568,16 @@ namespace SDTMPaydayLib
 
         /// <summary>
         /// Pays every online player the rate once per tick, then saves once. For example, rate 2
-        /// over 30 minutes online gives 60.
+        /// over 30 minutes online gives 60. A tick pays nothing while the mod or its timer is
+        /// disabled.
         /// </summary>
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
+            if (!this.Enabled || !this.TimerEnabled)
+            {
+                return;
+            }
+
             List<EntityPlayer> _players = PlayerUtils.GetOnlinePlayers();
 
             foreach (EntityPlayer _player in _players)

@@ -27,6 +27,12 @@ namespace SDTMPaydayLib
 
         public static void Pay(List<string> _params, ClientInfo _cInfo)
         {
+            if (_params.Count < 2)
+            {
+                PlayerUtils.SendChatMessageAs(_cInfo, COLORS.ColorError("!pay <playername> <amount>"), COLORS.ColorModName("Pay"));
+                return;
+            }
+
             ClientInfo targetInfo = PlayerUtils.GetClientInfo(_params[0]);
             if(targetInfo != null)
             {
@@ -46,6 +52,12 @@ namespace SDTMPaydayLib
 
         public static void Buy(List<string> _params, ClientInfo _cInfo)
         {
+            if (_params.Count == 0)
+            {
+                PlayerUtils.SendChatMessageAs(_cInfo, COLORS.ColorError("!buy <productname>"), COLORS.ColorModName("Buy"));
+                return;
+            }
+
             string permName = "paydaylib.buy." + _params[0];
             // Permission is checked before existence, so a player without permission gets the same
             // reply whether or not the product exists.

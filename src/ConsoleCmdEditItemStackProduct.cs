@@ -61,8 +61,8 @@ namespace SDTMPaydayLib
                 API.Instance._itemStackProducts.Save();
                 int qty = 1;
                 int qty2 = 1;
-                Int32.TryParse(max_qty, out qty);
-                Int32.TryParse(max_bundles, out qty2);
+                if (!Int32.TryParse(max_qty, out qty)) qty = 1;
+                if (!Int32.TryParse(max_bundles, out qty2)) qty2 = 1;
 
                 if (API.Instance._products.ContainsKey(productName)) {
                     API.Instance._products.Remove(productName);

@@ -42,6 +42,12 @@ namespace SDTMPaydayLib
                 return;
             }
 
+            if (_params.Count == 0)
+            {
+                SdtdConsole.Instance.Output(GetHelp());
+                return;
+            }
+
             // Subcommands are lower-cased, so they are case-insensitive. An unknown subcommand
             // does nothing.
             switch (_params[0].ToLower())
@@ -71,13 +77,16 @@ namespace SDTMPaydayLib
                     SdtdConsole.Instance.Output("PaydayLib Player Pay Timer Disabled");
                     return;
                 case "currency":
-                    m.CurrencyName = _params[1];
+                    if (_params.Count > 1)
+                    {
+                        m.CurrencyName = _params[1];
+                    }
                     return;
                 case "rate":
                     if (_params.Count == 2)
                     {
                         int _newRate = -1;
-                        int.TryParse(_params[1], out _newRate);
+                        if (!int.TryParse(_params[1], out _newRate)) _newRate = -1;
                         // Only non-negative rates are accepted. A rate of zero keeps the timer
                         // running but pays nothing.
                         if (_newRate > -1)
@@ -91,7 +100,7 @@ namespace SDTMPaydayLib
                     if (_params.Count == 2)
                     {
                         int _newRate = -1;
-                        int.TryParse(_params[1], out _newRate);
+                        if (!int.TryParse(_params[1], out _newRate)) _newRate = -1;
                         if (_newRate > -1)
                         {
                             // The new starting balance applies only to wallets created afterwards.

@@ -26,6 +26,12 @@ namespace SDTMPaydayLib
 
         public override void Execute(List<string> _params, CommandSenderInfo _senderInfo)
         {
+            if (_params.Count < 2)
+            {
+                SdtdConsole.Instance.Output("[PaydayLib] Invalid Parameter Count");
+                return;
+            }
+
             string itemName = _params[0];
             int itemCost = 0;
             // Negative values are accepted, and a negative price makes the product unlisted and

@@ -88,7 +88,7 @@ namespace SDTMPaydayLib
                 return true;
             }
 
-            System.IO.StreamReader _reader = new System.IO.StreamReader(this.filePath);
+            using System.IO.StreamReader _reader = new System.IO.StreamReader(this.filePath);
 
             while(!_reader.EndOfStream)
             {
@@ -97,14 +97,15 @@ namespace SDTMPaydayLib
 
                 string itemName = parts[0];
                 int amount = -1;
-                // Lines whose second field is not an integer are logged and skipped.
-                if (!int.TryParse(parts[1], out amount))
+                // Lines without a second field, or whose second field is not an integer, are
+                // logged and skipped.
+                if (parts.Length < 2 || !int.TryParse(parts[1], out amount))
                 {
                     Log.Out("[PaydayLib] Invalid Price value for: " + itemName);
                     continue;
                 }
 
-                this.prices.Add(itemName, amount);
+                this.prices[itemName] = amount;
             }
 
             _reader.Close();

@@ -10,9 +10,15 @@ namespace PaydayLib.Tests
         public void TimerPaysEachOnlinePlayerAndStopsWhenTheLastLeaves()
         {
             Server server = new Server();
-            server.Write("data/config/paydaylib.xml", "<data><entry key=\"enabled\" value=\"true\"/><entry key=\"payday_timer\" value=\"true\"/><entry key=\"payday_rate\" value=\"3\"/></data>");
-            server.Start();
+            // A second server, whose timer is disabled while it runs, checks that it pays nothing.
+            Server disabled = new Server();
+            foreach (Server s in new[] { server, disabled })
+            {
+                s.Write("data/config/paydaylib.xml", "<data><entry key=\"enabled\" value=\"true\"/><entry key=\"payday_timer\" value=\"true\"/><entry key=\"payday_rate\" value=\"3\"/></data>");
+                s.Start();
+            }
             Stopwatch watch = Stopwatch.StartNew();
+            disabled.Send("join carol 1", "pdl disabletimer");
             // Had leaving not stopped the first timer, it would pay at 60 s; the second pays at 65 s.
             server.Send("join bob 1", "leave bob");
             Thread.Sleep(5000);
@@ -21,6 +27,8 @@ namespace PaydayLib.Tests
             server.Send("say bob !balance");
             Thread.Sleep(69000 - (int)watch.ElapsedMilliseconds);
             server.Send("say bob !balance", "say alice !balance");
+            disabled.Send("say carol !balance");
+            Assert.Contains("Chat to carol from Balance: 0 Coins", disabled.Stop());
             string output = server.Stop();
             Assert.Contains("Chat to bob from Balance: 0 Coins", output);
             Assert.Contains("Chat to bob from Balance: 3 Coins", output);

@@ -39,7 +39,7 @@ namespace SDTMPaydayLib.EndPoints
                 itemQty = request.Form["item_qty"];
                 itemMax = request.Form["item_max"];
                 int qty2 = 1;
-                Int32.TryParse(itemMax, out qty2);
+                if (!Int32.TryParse(itemMax, out qty2)) qty2 = 1;
                 API.Instance._itemStackProducts.SetValue(productName, itemName);
                 API.Instance._itemStackProducts.SetParam1(productName, itemQty);
                 API.Instance._itemStackProducts.SetParam2(productName, itemMax);

@@ -10,7 +10,7 @@ namespace SDTMPaydayLib.EndPoints
     {
         public EndPoint_ItemStackProductRemover()
         {
-
+            this.acl = new string[] { "admin" };
         }
 
         public override WWWResponse ProcessRequest(WWWRequest request)
