@@ -28,8 +28,9 @@ namespace PaydayLib.Tests
             Thread.Sleep(69000 - (int)watch.ElapsedMilliseconds);
             server.Send("say bob !balance", "say alice !balance");
             disabled.Send("say carol !balance");
-            Assert.Contains("Chat to carol from Balance: 0 Coins", disabled.Stop());
+            string disabledOutput = disabled.Stop();
             string output = server.Stop();
+            Assert.Contains("Chat to carol from Balance: 0 Coins", disabledOutput);
             Assert.Contains("Chat to bob from Balance: 0 Coins", output);
             Assert.Contains("Chat to bob from Balance: 3 Coins", output);
             Assert.Contains("Chat to alice from Balance: 3 Coins", output);
