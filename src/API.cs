@@ -22,7 +22,7 @@ namespace SDTMPaydayLib
         private int _paydayTimerRate = 1; //coins per minute
         private PriceList _prices;      
 
-        public System.Collections.Generic.Dictionary<string, PaydayProduct> _products = new Dictionary<string, PaydayProduct>();
+        public Dictionary<string, PaydayProduct> _products = new Dictionary<string, PaydayProduct>();
 
         public ModDataXML _itemStackProducts = new ModDataXML("payday/itemstack_products");
        
@@ -169,9 +169,6 @@ namespace SDTMPaydayLib
                 int _maxBuy = 1;
                 if (!int.TryParse(maxBuy, out _maxBuy)) _maxBuy = 1;
 
-                int _amount = 1;
-                int.TryParse(amount, out _amount);
-
                 // RegisterProduct ignores keys that are already registered, so calling this again
                 // does not create duplicates.
                 RegisterProduct(key, "Gives you "+amount+" x "+item, _maxBuy, -1, OnItemStackProductPurchased);
@@ -186,8 +183,6 @@ namespace SDTMPaydayLib
         /// </summary>
         public static bool OnItemStackProductPurchased(ClientInfo _cInfo, string productName, int qty, int cost)
         {
-            PaydayProduct product = Instance._products[productName];
-
             string item = Instance._itemStackProducts.GetValue(productName);
             string amount = Instance._itemStackProducts.GetParam1(productName);
 
@@ -225,7 +220,7 @@ namespace SDTMPaydayLib
                     lifetime = 50f,
                     belongsPlayerId = -1
                 });
-                GameManager.Instance.World.SpawnEntityInWorld((Entity)entityItem);
+                GameManager.Instance.World.SpawnEntityInWorld(entityItem);
                 // The server collects the item straight away, so it goes to the buyer rather than
                 // staying in the world.
                 GameManager.Instance.CollectEntityServer(entityItem.entityId, targetInfo.entityId);
@@ -461,8 +456,8 @@ namespace SDTMPaydayLib
             }
 
             // Any value other than "true", compared case-insensitively, reads as false.
-            this._enabled = config.Get("enabled").ToLower() == "true" ? true : false;
-            this._paydayTimerEnabled = config.Get("payday_timer").ToLower() == "true" ? true : false;
+            this._enabled = config.Get("enabled").ToLower() == "true";
+            this._paydayTimerEnabled = config.Get("payday_timer").ToLower() == "true";
 
             string _payRate = config.Get("payday_rate");
             int.TryParse(_payRate, out this._paydayTimerRate);
@@ -507,8 +502,7 @@ namespace SDTMPaydayLib
                 return;
             }
 
-            String playerName = player.playerName;
-            KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(playerName, this._startingBalance);
+            KeyValuePair<string, int> wallet = new KeyValuePair<string, int>(player.playerName, this._startingBalance);
             playerWallets.Add(player.playerId, wallet);
         }
 
