@@ -53,22 +53,22 @@ namespace SDTMPaydayLib
             else
             {
                 string item_name = _params[1];
-                string max_qty = _params[2];
+                string item_qty = _params[2];
                 string max_bundles = _params[3];
                 API.Instance._itemStackProducts.SetValue(productName, item_name);
-                API.Instance._itemStackProducts.SetParam1(productName, max_qty);
+                API.Instance._itemStackProducts.SetParam1(productName, item_qty);
                 API.Instance._itemStackProducts.SetParam2(productName, max_bundles);
                 API.Instance._itemStackProducts.Save();
                 int qty = 1;
-                int qty2 = 1;
-                if (!Int32.TryParse(max_qty, out qty)) qty = 1;
-                if (!Int32.TryParse(max_bundles, out qty2)) qty2 = 1;
+                int maxBuy = 1;
+                if (!Int32.TryParse(item_qty, out qty)) qty = 1;
+                if (!Int32.TryParse(max_bundles, out maxBuy)) maxBuy = 1;
 
                 if (API.Instance._products.ContainsKey(productName)) {
                     API.Instance._products.Remove(productName);
                 }
 
-                API.Instance.RegisterProduct(productName, "Gives you " + qty + " x " + item_name, qty2, -1, new SDTM.OnProductPurchasedDelegate(API.OnItemStackProductPurchased));
+                API.Instance.RegisterProduct(productName, "Gives you " + qty + " x " + item_name, maxBuy, -1, new SDTM.OnProductPurchasedDelegate(API.OnItemStackProductPurchased));
                 SdtdConsole.Instance.Output("[PaydayLib_ItemProduct] Product '" + productName + "' added/updated successfully");
             }
         }

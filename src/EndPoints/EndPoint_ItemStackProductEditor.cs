@@ -38,8 +38,8 @@ namespace SDTMPaydayLib.EndPoints
                 itemName = request.Form["item_name"];
                 itemQty = request.Form["item_qty"];
                 itemMax = request.Form["item_max"];
-                int qty2 = 1;
-                if (!Int32.TryParse(itemMax, out qty2)) qty2 = 1;
+                int maxBuy = 1;
+                if (!Int32.TryParse(itemMax, out maxBuy)) maxBuy = 1;
                 API.Instance._itemStackProducts.SetValue(productName, itemName);
                 API.Instance._itemStackProducts.SetParam1(productName, itemQty);
                 API.Instance._itemStackProducts.SetParam2(productName, itemMax);
@@ -49,7 +49,7 @@ namespace SDTMPaydayLib.EndPoints
                     API.Instance._products.Remove(productName);
                 }
 
-                API.Instance.RegisterProduct(productName, "Gives you " + itemQty + " x " + itemName , qty2, -1, new SDTM.OnProductPurchasedDelegate(API.OnItemStackProductPurchased));
+                API.Instance.RegisterProduct(productName, "Gives you " + itemQty + " x " + itemName , maxBuy, -1, new SDTM.OnProductPurchasedDelegate(API.OnItemStackProductPurchased));
             }
 
             string list_options = "";
