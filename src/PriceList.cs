@@ -10,10 +10,10 @@ namespace SDTMPaydayLib
     /// </summary>
     public class PriceList
     {
-        private string dataFilePath;
+        private string dataDirPath;
         private string filePath
         {
-            get { return (dataFilePath + System.IO.Path.DirectorySeparatorChar + fileName); }
+            get { return (dataDirPath + System.IO.Path.DirectorySeparatorChar + fileName); }
         }
 
         private string fileName;
@@ -22,7 +22,7 @@ namespace SDTMPaydayLib
 
         public PriceList()
         {
-            dataFilePath = FileUtils.GetCurrentWorldModSaveDir() + System.IO.Path.DirectorySeparatorChar + "paydaylib";
+            dataDirPath = FileUtils.GetCurrentWorldModSaveDir() + System.IO.Path.DirectorySeparatorChar + "paydaylib";
             this.fileName = "prices.csv";
             this.prices = new Dictionary<string, int>();
 
@@ -76,9 +76,9 @@ namespace SDTMPaydayLib
 
         public bool Read()
         {
-            if (!FileUtils.ensureDirectoryExists(this.dataFilePath))
+            if (!FileUtils.ensureDirectoryExists(this.dataDirPath))
             {
-                Log.Out("Could not create Directory: " + this.dataFilePath);
+                Log.Out("Could not create Directory: " + this.dataDirPath);
                 return false;
             }
 
@@ -108,16 +108,14 @@ namespace SDTMPaydayLib
                 this.prices[itemName] = amount;
             }
 
-            _reader.Close();
-
             return true;
         }
 
         public bool Write()
         {
-            if (!FileUtils.ensureDirectoryExists(this.dataFilePath))
+            if (!FileUtils.ensureDirectoryExists(this.dataDirPath))
             {
-                Log.Out("Could not create Directory: " + this.dataFilePath);
+                Log.Out("Could not create Directory: " + this.dataDirPath);
                 return false;
             }
 
